@@ -50,7 +50,7 @@ namespace TestHarness
 
         // Log test run to results file
         string ts = DateTime.Now.ToShortTimeString();
-        FileStream f = new FileStream("..\\..\\..\\TestHarness\\Results\\Results.txt", FileMode.Create);
+        FileStream f = new FileStream("../../../TestHarness/Results/Results.txt", FileMode.Create);
         StreamWriter sw = new StreamWriter(f);
         sw.Write(pass + ",");
         sw.Write(fail + ",");
