@@ -32,17 +32,17 @@ namespace MutateAnalysis
         Console.WriteLine("\nBeginning mutation analysis of: LibUnderTest.dll");
 
         Console.WriteLine("\nCopying original DLL under test into test harness folder");
-        File.Copy(@"..\..\..\LibUnderTest\bin\Debug\LibUnderTest.dll", 
-                  @"..\..\..\TestHarness\bin\Debug\LibUnderTest.dll", true);
+        File.Copy(@"../../../LibUnderTest/bin/Debug/LibUnderTest.dll", 
+                  @"../../../TestHarness/bin/Debug/LibUnderTest.dll", true);
         Thread.Sleep(2000); // milliseconds
 
         Console.WriteLine("\nRunning test suite on original DLL under test");
-        Process p0 = Process.Start(@"..\..\..\TestHarness\bin\Debug\TestHarness.exe");
+        Process p0 = Process.Start(@"../../../TestHarness/bin/Debug/TestHarness.exe");
         p0.Close();
         Thread.Sleep(2000);
 
         Console.WriteLine("Reading baseline results of test run against original DLL");
-        FileStream fs0 = new FileStream(@"..\..\..\TestHarness\Results\Results.txt", FileMode.Open);
+        FileStream fs0 = new FileStream(@"../../../TestHarness/Results/Results.txt", FileMode.Open);
         StreamReader sr0 = new StreamReader(fs0);
         string str0 = sr0.ReadLine();  // Assumes format: number pass,number fail
         sr0.Close();
@@ -57,13 +57,13 @@ namespace MutateAnalysis
 
         Console.WriteLine("\nCreating file 'LibUnderTest.asm' from original DLL");
         Process p1 = Process.Start(
-          @"..\..\ildasm.exe", 
-          @"..\..\..\TestHarness\bin\Debug\LibUnderTest.dll /OUT=..\..\LibUnderTest.asm");
+          @"../../ildasm.exe", 
+          @"../../../TestHarness/bin/Debug/LibUnderTest.dll -OUT=../../LibUnderTest.asm");
         p1.Close();
         Thread.Sleep(2000);
 
         Console.WriteLine("Reading file 'LibUnderTest.asm' into memory");
-        FileStream fs1 = new FileStream(@"..\..\LibUnderTest.asm", FileMode.Open);
+        FileStream fs1 = new FileStream(@"../../LibUnderTest.asm", FileMode.Open);
         StreamReader sr1 = new StreamReader(fs1);
         ArrayList alAsm = new ArrayList();
         string strLine;
@@ -137,7 +137,7 @@ namespace MutateAnalysis
           Console.WriteLine("Changing instruction '" + instruction + "' to '" +
             mutatedInstruction(instruction) + "' at line " + lineNum);
           Console.WriteLine("Creating external mutated asm file 'LibUnderTestMutated.asm'");
-          FileStream fs2 = new FileStream(@"..\..\LibUnderTestMutated.asm", FileMode.Create);
+          FileStream fs2 = new FileStream(@"../../LibUnderTestMutated.asm", FileMode.Create);
           StreamWriter sw2 = new StreamWriter(fs2);
           for (int i = 0; i < alMutatedAsm.Count; i++)
           {
@@ -150,18 +150,18 @@ namespace MutateAnalysis
           Thread.Sleep(2000); // milliseconds
 
           Console.WriteLine("Building mutated 'LibUnderTest.dll' from file 'LibUnderTestMutated.asm'");
-          Process p2 = Process.Start(@"..\..\ilasm.exe",
-            @"..\..\LibUnderTestMutated.asm /OUTPUT=..\..\..\TestHarness\bin\Debug\LibUnderTest.dll /DLL");
+          Process p2 = Process.Start(@"../../ilasm.exe",
+            @"../../LibUnderTestMutated.asm -OUTPUT=../../../TestHarness/bin/Debug/LibUnderTest.dll -DLL");
           p2.Close();
           Thread.Sleep(2000); // milliseconds
 
           Console.WriteLine("Running test suite against mutated DLL");
-          p0 = Process.Start(@"..\..\..\TestHarness\bin\Debug\TestHarness.exe");
+          p0 = Process.Start(@"../../../TestHarness/bin/Debug/TestHarness.exe");
           p0.Close();
           Thread.Sleep(2000); // milliseconds
 
           Console.WriteLine("Reading test run results against mutated DLL");
-          fs0 = new FileStream(@"..\..\..\TestHarness\Results\Results.txt", FileMode.Open);
+          fs0 = new FileStream(@"../../../TestHarness/Results/Results.txt", FileMode.Open);
           sr0 = new StreamReader(fs0);
           str0 = sr0.ReadLine();  // Assumes format: number pass,number fail
           sr0.Close();
@@ -187,8 +187,8 @@ namespace MutateAnalysis
 
         double alpha_power = (double)iMutantsCaught / alPotentialMutants.Count;
         double beta_power  = (double)iSumFail / (double)(iSumFail + iSumPass);
-        Console.WriteLine("\nTest Suite relative mutation alpha power: {0:###.##}", alpha_power);
-        Console.WriteLine("Test Suite relative mutation beta  power: {0:###.##}", beta_power);
+        Console.WriteLine("\nTest Suite relative mutation alpha power: {0:0.##}", alpha_power);
+        Console.WriteLine("Test Suite relative mutation beta  power: {0:0.##}", beta_power);
 
         Console.WriteLine("\nDone");
 

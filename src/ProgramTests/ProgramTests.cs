@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
 namespace ProgramTests {
@@ -31,6 +32,37 @@ namespace ProgramTests {
 
             Assert.AreEqual("Begin test run\nNum pass = 10\nNum fail = 0\nEnd test run\n", output);
             StringAssert.StartsWith(File.ReadAllLines(results)[0], "10,0,");
+        }
+
+        [TestMethod()]
+        public void MutateAnalysisFlipsTheBranchAndReportsTheSurvivingMutant() {
+            string output = RunMono(Path.Combine(src, "MutateAnalysis/bin/Debug"), "MutateAnalysis.exe");
+
+            foreach (string line in new[] {
+                "Baseline number pass, fail = 10 0", "found 1 potential mutations",
+                "Changing instruction 'ble' to 'bgt'", "Operation completed successfully",
+                "Mutated number pass, fail = 10 0", "** ALERT: Mutation did not creates failure(s) **",
+                "** Likely that test suite misses this code path **",
+                "alpha power: 0\n", "beta  power: 0\n", "\nDone\n" })
+                StringAssert.Contains(output, line);
+
+            // the mutant left for the harness takes the else branch when a > b
+            Assembly mutant = Assembly.LoadFile(Path.Combine(src, "TestHarness/bin/Debug/LibUnderTest.dll"));
+            dynamic utility = Activator.CreateInstance(mutant.GetType("LibUnderTest.Utility"));
+            Assert.AreEqual(3, utility.Max(6, 2, 3));
+        }
+
+        [TestMethod()]
+        public void MutateAnalysisStopsWithFatalWhenTheLibraryIsMissing() {
+            string folder = Path.Combine(AppContext.BaseDirectory, "empty/a/b/c");
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(src, "MutateAnalysis/bin/Debug/MutateAnalysis.exe"),
+                      Path.Combine(folder, "MutateAnalysis.exe"), true);
+
+            string output = RunMono(folder, "MutateAnalysis.exe");
+
+            string[] lines = output.Trim().Split('\n');
+            StringAssert.StartsWith(lines[lines.Length - 1], "Fatal: ");
         }
     }
 }
