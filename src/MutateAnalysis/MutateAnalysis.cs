@@ -38,6 +38,7 @@ namespace MutateAnalysis
 
         Console.WriteLine("\nRunning test suite on original DLL under test");
         Process p0 = Process.Start(@"../../../TestHarness/bin/Debug/TestHarness.exe");
+        p0.WaitForExit();
         p0.Close();
         Thread.Sleep(2000);
 
@@ -59,6 +60,7 @@ namespace MutateAnalysis
         Process p1 = Process.Start(
           @"../../ildasm.exe", 
           @"../../../TestHarness/bin/Debug/LibUnderTest.dll -OUT=../../LibUnderTest.asm");
+        p1.WaitForExit();
         p1.Close();
         Thread.Sleep(2000);
 
@@ -152,11 +154,13 @@ namespace MutateAnalysis
           Console.WriteLine("Building mutated 'LibUnderTest.dll' from file 'LibUnderTestMutated.asm'");
           Process p2 = Process.Start(@"../../ilasm.exe",
             @"../../LibUnderTestMutated.asm -OUTPUT=../../../TestHarness/bin/Debug/LibUnderTest.dll -DLL");
+          p2.WaitForExit();
           p2.Close();
           Thread.Sleep(2000); // milliseconds
 
           Console.WriteLine("Running test suite against mutated DLL");
           p0 = Process.Start(@"../../../TestHarness/bin/Debug/TestHarness.exe");
+          p0.WaitForExit();
           p0.Close();
           Thread.Sleep(2000); // milliseconds
 
