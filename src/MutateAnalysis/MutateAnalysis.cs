@@ -91,7 +91,8 @@ namespace MutateAnalysis
           // conditional branch mutations
           for (int j = 0; j < brInstructions.Length; j++)
           {
-            if (curLine.IndexOf(":  " + brInstructions[j]) >= 0) // "needs" exactly 2 spaces between "lbl_xx:" and the instruction
+            if (curLine.IndexOf(":  " + brInstructions[j]) >= 0 &&
+                curLine.IndexOf(":  " + brInstructions[j] + ".un") < 0) // "needs" exactly 2 spaces between "lbl_xx:" and the instruction
             {
               Info newInfo = new Info(i, strCurMethod, brInstructions[j]);
               alPotentialMutants.Add(newInfo);

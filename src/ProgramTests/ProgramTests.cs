@@ -53,6 +53,32 @@ namespace ProgramTests {
         }
 
         [TestMethod()]
+        public void MutateAnalysisCountsAnUnsignedBranchOnce() {
+            // the kit side by side in a folder of its own, with the branch in Max made unsigned
+            string kit = Path.Combine(AppContext.BaseDirectory, "unsigned");
+            foreach (string file in new[] { "TestHarness/bin/Debug/TestHarness.exe",
+                "MutateAnalysis/bin/Debug/MutateAnalysis.exe", "MutateAnalysis/ildasm.exe", "MutateAnalysis/ilasm.exe" }) {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(kit, file)));
+                File.Copy(Path.Combine(src, file), Path.Combine(kit, file), true);
+            }
+            Directory.CreateDirectory(Path.Combine(kit, "TestHarness/Results"));
+            Directory.CreateDirectory(Path.Combine(kit, "LibUnderTest/bin/Debug"));
+            string asm = Path.Combine(kit, "Max.asm");
+            using (Process p = Process.Start(Path.Combine(kit, "MutateAnalysis/ildasm.exe"),
+                Path.Combine(src, "LibUnderTest/bin/Debug/LibUnderTest.dll") + " -OUT=" + asm))
+                p.WaitForExit();
+            File.WriteAllText(asm, File.ReadAllText(asm).Replace("ble.s", "ble.un.s"));
+            using (Process p = Process.Start(Path.Combine(kit, "MutateAnalysis/ilasm.exe"),
+                asm + " -DLL -OUTPUT=" + Path.Combine(kit, "LibUnderTest/bin/Debug/LibUnderTest.dll")))
+                p.WaitForExit();
+
+            string output = RunMono(Path.Combine(kit, "MutateAnalysis/bin/Debug"), "MutateAnalysis.exe");
+
+            StringAssert.Contains(output, "found 1 potential mutations");
+            StringAssert.Contains(output, "Changing instruction 'ble.un' to 'bgt.un'");
+        }
+
+        [TestMethod()]
         public void MutateAnalysisStopsWithFatalWhenTheLibraryIsMissing() {
             string folder = Path.Combine(AppContext.BaseDirectory, "empty/a/b/c");
             Directory.CreateDirectory(folder);
