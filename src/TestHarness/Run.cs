@@ -36,12 +36,12 @@ namespace TestHarness
           string opStr = tokens[1];
           if (opStr == "Max")
           {
-            int local0 = int.Parse(tokens[2]);
-            int local1 = int.Parse(tokens[3]);
-            int local2 = int.Parse(tokens[4]);
+            int a = int.Parse(tokens[2]);
+            int b = int.Parse(tokens[3]);
+            int c = int.Parse(tokens[4]);
             int expected = int.Parse(tokens[5]);
             Utility u = new Utility();
-            int actual = u.Max(local0, local1, local2);
+            int actual = u.Max(a, b, c);
             if (actual == expected) ++pass; else ++fail;
           }
         }
