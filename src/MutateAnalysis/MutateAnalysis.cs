@@ -128,8 +128,7 @@ namespace MutateAnalysis
           // deep-copy original .asm to mutated .asm
           for (int i = 0; i < alAsm.Count; i++)
           {
-            string temp = (string)alAsm[i];
-            alMutatedAsm.Add(temp);
+            alMutatedAsm.Add(alAsm[i]);
           }
 
           // perform the mutation of one instruction at line lineNum of mutated arraylist
@@ -144,8 +143,7 @@ namespace MutateAnalysis
           StreamWriter sw2 = new StreamWriter(fs2);
           for (int i = 0; i < alMutatedAsm.Count; i++)
           {
-            string temp = (string)alMutatedAsm[i];
-            sw2.WriteLine(temp);
+            sw2.WriteLine(alMutatedAsm[i]);
           }
           sw2.Close();
           fs2.Close();
@@ -191,7 +189,7 @@ namespace MutateAnalysis
         Console.WriteLine("------------------------");
 
         double alpha_power = (double)iMutantsCaught / alPotentialMutants.Count;
-        double beta_power  = (double)iSumFail / (double)(iSumFail + iSumPass);
+        double beta_power  = (double)iSumFail / (iSumFail + iSumPass);
         Console.WriteLine("\nTest Suite relative mutation alpha power: {0:0.##}", alpha_power);
         Console.WriteLine("Test Suite relative mutation beta  power: {0:0.##}", beta_power);
 
